@@ -4,9 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using VideoOS.Platform;
-using VideoOS.Platform.ConfigurationItems;
 using SyvaNex.Background;
-using Border = VideoOS.Platform.UI.Border;
 
 namespace SyvaNex.Client
 {

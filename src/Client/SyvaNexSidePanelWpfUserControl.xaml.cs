@@ -12,7 +12,6 @@ using System.Globalization;
 using SyvaNex.Background;
 using System.Xml;
 using System.IO;
-using VideoOS.Platform.ConfigurationItems;
 
 
 namespace SyvaNex.Client
@@ -103,7 +102,7 @@ namespace SyvaNex.Client
                     var node = doc.DocumentElement.SelectSingleNode("/Settings/LicenseKey");
                     if (!String.IsNullOrEmpty(node.InnerText))
                     {
-                        SyvaNex.License.SetLicense(node.InnerText);
+                        License.SetLicense(node.InnerText);
                         if (LicenseObject.IsValid)
                         {
                             _isTrial = false;
