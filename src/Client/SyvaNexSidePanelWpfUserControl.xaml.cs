@@ -605,6 +605,10 @@ namespace SyvaNex.Client
             {
                 Dispatcher.Invoke(new Action(() => ShowStatus(status, percent)));
             }
+            else
+            {
+                lblMessage.Content = status;
+            }
         }
 
     }
