@@ -6,7 +6,6 @@ namespace VideoOS.Platform
 {
     public class FQID
     {
-        public Guid ObjectId { get; set; } = Guid.NewGuid();
     }
 
     public class Item
