@@ -24,15 +24,14 @@ namespace VideoOS.Platform.Data
         private const int FrameWidth = 640;
         private const int FrameHeight = 360;
 
+        // No recording server here, so the camera is not asked for anything.
         public JPEGVideoSource(Item item)
         {
-            Item = item;
         }
 
-        public Item Item { get; }
         public int Compression { get; set; }
 
-        // No recording server here: each frame is a plain grey picture of the camera's frame size.
+        // Each frame is a plain grey 640x360 picture.
         public override object GetNearest(DateTime dateTime)
         {
             using (var bitmap = new Bitmap(FrameWidth, FrameHeight))
