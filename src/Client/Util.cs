@@ -174,8 +174,10 @@ namespace SyvaNex.Client
             try
             {
                 process.Start();
+                // The error pipe is read alongside standard output, so ffmpeg never blocks on a full pipe.
+                System.Threading.Tasks.Task<string> errorTask = process.StandardError.ReadToEndAsync();
                 string output = process.StandardOutput.ReadToEnd();
-                string error = process.StandardError.ReadToEnd();
+                string error = errorTask.Result;
 
                 process.WaitForExit();
 
@@ -221,8 +223,10 @@ namespace SyvaNex.Client
             try
             {
                 process.Start();
+                // The error pipe is read alongside standard output, so ffmpeg never blocks on a full pipe.
+                System.Threading.Tasks.Task<string> errorTask = process.StandardError.ReadToEndAsync();
                 string output = process.StandardOutput.ReadToEnd();
-                string error = process.StandardError.ReadToEnd();
+                string error = errorTask.Result;
 
                 process.WaitForExit();
 

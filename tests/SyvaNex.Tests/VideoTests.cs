@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Reflection;
+using System.Threading.Tasks;
 using SyvaNex.Client;
 using Xunit;
 
@@ -54,6 +55,23 @@ namespace SyvaNex.Tests
                 Util.CreateVideo(2, Path.Combine(_folder, "img%04d.jpg"), Path.Combine(_folder, "empty.mp4")));
 
             Assert.StartsWith("FFmpeg error", error.Message);
+        }
+
+        // A thousand frames that are not JPEGs make ffmpeg write more error text than a pipe holds.
+        [Fact]
+        public void Many_bad_frames_end_in_ffmpegs_error_for_both_videos()
+        {
+            for (int frame = 0; frame < 1000; frame++)
+                File.WriteAllText(Path.Combine(_folder, string.Format("img{0:D4}.jpg", frame)), "not a frame");
+            string frames = Path.Combine(_folder, "img%04d.jpg");
+
+            foreach (Action<double, string, string> createVideo in new Action<double, string, string>[] { Util.CreateVideo, Util.CreateVideoWithMiniaturization })
+            {
+                var run = Task.Run(() => createVideo(2, frames, Path.Combine(_folder, "bad.mp4")));
+
+                Assert.True(((IAsyncResult)run).AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(60)), "ffmpeg hung");
+                Assert.StartsWith("FFmpeg error", run.Exception.InnerException.Message);
+            }
         }
     }
 }
