@@ -82,6 +82,7 @@ namespace SyvaNex.Background
             _completedExports = new List<CompletedExport>();
 
             _stop = false;
+            _closing = false;
             _thread = new Thread(Run);
             _thread.Name = "GALLENIA Time Lapse Background Thread";
             _thread.Start();
@@ -151,8 +152,8 @@ namespace SyvaNex.Background
         /// </summary>
         public override void Close()
         {
-            // Stops the worker and waits for it. Join waits only until the first await in Run,
-            // because after that point the code runs off this thread.
+            // Cancels the current task, ends the worker loop and waits for the worker to finish.
+            _closing = true;
             _stop = true;
             if (_thread != null)
                 _thread.Join();        
@@ -180,16 +181,17 @@ namespace SyvaNex.Background
         }
 
         private bool _stop = false;
+        private bool _closing = false;
 
         /// <summary>
         /// Worker loop. It takes one task at a time from the shared queue, exports it, and then
-        /// sleeps 2 seconds. _stop does two jobs: it cancels the current task, and Close uses it to
-        /// end the loop. Each task branch resets it to false when done.
+        /// sleeps 2 seconds. _stop cancels the current task, and each task branch resets it to false
+        /// when done. _closing, set only by Close, ends the loop.
         /// </summary>
-        private async void Run()
+        private void Run()
         {
             EnvironmentManager.Instance.Log(false, "SyvaNex", "Background Thread Now starting...");
-            while (!_stop)
+            while (!_closing)
             {                
                 _currentTask = null;
 
@@ -259,7 +261,17 @@ namespace SyvaNex.Background
 
                             //create folder for snapshots
                             string newFolder = Guid.NewGuid().ToString();
-                            Util.CheckandCreateFolder(_currentTask.FolderPath, newFolder);
+                            try
+                            {
+                                Util.CheckandCreateFolder(_currentTask.FolderPath, newFolder);
+                            }
+                            catch (Exception ex)
+                            {
+                                // For example a folder the user may not write to. The cancel
+                                // block on the first row then ends the export.
+                                _stop = true;
+                                EnvironmentManager.Instance.Log(false, "SyvaNex", "Error creating snapshot folder: " + ex.Message);
+                            }
                             string savePath = _currentTask.FolderPath + "\\" + newFolder;
 
                             VideoOS.Platform.Data.JPEGVideoSource jpegVideoSource = new VideoOS.Platform.Data.JPEGVideoSource(_currentTask.Item);
@@ -391,40 +403,60 @@ namespace SyvaNex.Background
                                 exportResult.LicensedTo = _currentTask.LicensedTo;
                                 exportResult.IsLicensed = _currentTask.IsLicensed;
 
-                                // The video is built on a pool thread while this thread waits.
-                                // Because Run is async void, the code after the await may resume
-                                // on another thread, and an exception from it is not caught here.
-                                await System.Threading.Tasks.Task.Run(() => { CreateTimeLapseVideo(_currentTask.TimeLapseInterval.Trim(), savePath, _currentTask.FolderPath, _currentTask.TimelapseFileName); }); //create timelapse
+                                // The video is built on this thread, which waits for ffmpeg. An
+                                // error in it or in keeping the snapshots fails the export and
+                                // deletes the temp folder.
+                                try
+                                {
+                                    CreateTimeLapseVideo(_currentTask.TimeLapseInterval.Trim(), savePath, _currentTask.FolderPath, _currentTask.TimelapseFileName); //create timelapse
 
-                                //if keep snapshot is true, rename folder to date 
-                                //else delete timestamp folder
-                                if (_currentTask.KeepSnapshots)
-                                {
-                                    // The kept snapshot folder is named after the video file
-                                    // without ".mp4".
-                                    Util.RenameFolder(savePath, _currentTask.TimelapseFileName.Replace(".mp4",string.Empty));
+                                    //if keep snapshot is true, rename folder to date 
+                                    //else delete timestamp folder
+                                    if (_currentTask.KeepSnapshots)
+                                    {
+                                        // The kept snapshot folder is named after the video file
+                                        // without ".mp4".
+                                        Util.RenameFolder(savePath, _currentTask.TimelapseFileName.Replace(".mp4",string.Empty));
+                                    }
+                                    else
+                                    {
+                                        Util.DeleteDirectory(savePath);
+                                    }
+
+                                    //add this completed export for button opener
+                                    CompletedExport comExport = new CompletedExport();
+                                    comExport.ExportTask = _currentTask.TimeLapseMessageData.MessageId;
+                                    comExport.VideoFile = _currentTask.FolderPath + @"\" + _currentTask.TimelapseFileName;
+                                    _completedExports.Add(comExport);
+
+                                    _currentTask.TimeLapseMessageData.TaskState = SmartClientMessageDataTaskState.Completed;
+                                    _currentTask.TimeLapseMessageData.Message = "Time Lapse video created: " + _currentTask.FolderPath + @"\" + _currentTask.TimelapseFileName;
+                                    _currentTask.TimeLapseMessageData.IsClosable = true;
+                                    _currentTask.TimeLapseMessageData.ButtonText = "Open";
+                                    _currentTask.TimeLapseMessageData.MessageType = SmartClientMessageDataType.HighPriority;
+                                    SendSmartClientMessageCommand(_currentTask.TimeLapseMessageData.MessageId, _currentTask.TimeLapseMessageData); // Task Completed
                                 }
-                                else
+                                catch (Exception ex)
                                 {
+                                    EnvironmentManager.Instance.Log(false, "SyvaNex", "Error creating time lapse video: " + ex.Message);
                                     Util.DeleteDirectory(savePath);
+
+                                    //cancel message
+                                    _currentTask.TimeLapseMessageData.TaskState = SmartClientMessageDataTaskState.Failure;
+                                    _currentTask.TimeLapseMessageData.Message = "Export cancelled, Error Creating Time Lapse Video.";
+                                    _currentTask.TimeLapseMessageData.IsClosable = true;
+                                    _currentTask.TimeLapseMessageData.ButtonText = "";
+                                    SendSmartClientMessageCommand(_currentTask.TimeLapseMessageData.MessageId, _currentTask.TimeLapseMessageData); // Task Completed
                                 }
-
-                                //add this completed export for button opener
-                                CompletedExport comExport = new CompletedExport();
-                                comExport.ExportTask = _currentTask.TimeLapseMessageData.MessageId;
-                                comExport.VideoFile = _currentTask.FolderPath + @"\" + _currentTask.TimelapseFileName;
-                                _completedExports.Add(comExport);
-
-                                _currentTask.TimeLapseMessageData.TaskState = SmartClientMessageDataTaskState.Completed;
-                                _currentTask.TimeLapseMessageData.Message = "Time Lapse video created: " + _currentTask.FolderPath + @"\" + _currentTask.TimelapseFileName;
-                                _currentTask.TimeLapseMessageData.IsClosable = true;
-                                _currentTask.TimeLapseMessageData.ButtonText = "Open";
-                                _currentTask.TimeLapseMessageData.MessageType = SmartClientMessageDataType.HighPriority;
-                                SendSmartClientMessageCommand(_currentTask.TimeLapseMessageData.MessageId, _currentTask.TimeLapseMessageData); // Task Completed
+                            }
+                            else
+                            {
+                                // A stop on the last row leaves no further pass to run the cancel
+                                // block, so the temp folder is deleted here.
+                                Util.DeleteDirectory(savePath);
                             }
                             // Resets the cancel flag so a cancel, low-disk or error stop affects
-                            // only this task and the loop keeps polling. This reset also clears a
-                            // _stop that Close set during a task.
+                            // only this task and the loop keeps polling until Close.
                             _stop = false;
                         }
                         else
@@ -546,7 +578,7 @@ namespace SyvaNex.Background
                                 SendSmartClientMessageCommand(_currentTask.TimeLapseMessageData.MessageId, _currentTask.TimeLapseMessageData); // Task Completed                               
                             }
                             // Same reset as in the time-lapse branch. Without it, one cancelled
-                            // export would stop the whole worker.
+                            // export would cancel every later one.
                             _stop = false;
                         }
                     }
