@@ -96,20 +96,22 @@ namespace SyvaNex.Background
             // earlier export does nothing until the worker is idle.
             if (message.Data != null)
             {
-                // If current task is matching us then close it
-                if (_currentTask != null)
+                // If current task is matching us then close it. The worker may clear _currentTask
+                // at any time, so it is read once.
+                ExportTask currentTask = _currentTask;
+                if (currentTask != null)
                 {
                     // The message data is compared by reference with the task's MessageId object,
                     // so the button click must carry that same instance.
-                    if (_currentTask.TimeLapseMessageData.MessageId == message.Data)
+                    if (currentTask.TimeLapseMessageData.MessageId == message.Data)
                     {
                         // Cancel is signalled only through the flag. The export loop checks it
                         // before each row, so the current image still finishes first.
                         _stop = true;
-                        _currentTask.TimeLapseMessageData.TaskState = SmartClientMessageDataTaskState.Failure;
-                        _currentTask.TimeLapseMessageData.Message = "Cancelling export...";
-                        _currentTask.TimeLapseMessageData.ButtonText = "";
-                        SendSmartClientMessageCommand(_currentTask.TimeLapseMessageData.MessageId, _currentTask.TimeLapseMessageData);
+                        currentTask.TimeLapseMessageData.TaskState = SmartClientMessageDataTaskState.Failure;
+                        currentTask.TimeLapseMessageData.Message = "Cancelling export...";
+                        currentTask.TimeLapseMessageData.ButtonText = "";
+                        SendSmartClientMessageCommand(currentTask.TimeLapseMessageData.MessageId, currentTask.TimeLapseMessageData);
                     }
                 }
                 else
