@@ -600,8 +600,8 @@ namespace SyvaNex.Background
         }
 
         /// <summary>
-        /// Writes the JPEG bytes to savePath\fileName. Errors are only logged, so the caller counts
-        /// a failed save as done.
+        /// Writes the JPEG bytes to savePath\fileName. Errors are logged and thrown on, so the
+        /// caller stops the export.
         /// </summary>
         private static void SaveImage(JPEGData JpData, string savePath, string fileName)
         {
@@ -610,19 +610,22 @@ namespace SyvaNex.Background
                 int len = JpData.Bytes.GetLength(0);
                 Byte[] byteBuffer = new Byte[len];
                 Array.Copy(JpData.Bytes, 0, byteBuffer, 0, len);
-                System.IO.MemoryStream stream = new System.IO.MemoryStream(byteBuffer, 0, byteBuffer.Length);
-                Image i = Image.FromStream(stream);
-                MemoryStream ms = new MemoryStream();
-                i.Save(savePath + "\\" + fileName);
+                using (System.IO.MemoryStream stream = new System.IO.MemoryStream(byteBuffer, 0, byteBuffer.Length))
+                using (Image i = Image.FromStream(stream))
+                {
+                    MemoryStream ms = new MemoryStream();
+                    i.Save(savePath + "\\" + fileName);
+                }
             }
             catch (Exception err)
             {
                 EnvironmentManager.Instance.Log(true, "SyvaNex background thread Save Image", "Error: " + err.Message);
+                throw;
             }
         }
         /// <summary>
         /// Like SaveImage, but draws three centred white lines of text over the middle of the
-        /// image. Errors are only logged.
+        /// image. Errors are logged and thrown on, like SaveImage.
         /// </summary>
         private void SaveTrialImage(JPEGData JpData, string savePath, string fileName, float fontSize, int x, int y)
         {
@@ -631,52 +634,54 @@ namespace SyvaNex.Background
                 int len = JpData.Bytes.GetLength(0);
                 Byte[] byteBuffer = new Byte[len];
                 Array.Copy(JpData.Bytes, 0, byteBuffer, 0, len);
-                System.IO.MemoryStream stream = new System.IO.MemoryStream(byteBuffer, 0, byteBuffer.Length);
-                Image i = Image.FromStream(stream);
-
-                //calculate sizing of text
-                Graphics graphics = Graphics.FromImage(i);                
-                double divsion = 25;
-                float fnSize = 22f;
-                // Above 1080 px the text scales with height. For example, 2160/43 = 50 (integer
-                // division), so fnSize = 44, and 35 is then added, giving 79 px.
-                if (i.Height > 1080)
+                using (System.IO.MemoryStream stream = new System.IO.MemoryStream(byteBuffer, 0, byteBuffer.Length))
+                using (Image i = Image.FromStream(stream))
+                using (Graphics graphics = Graphics.FromImage(i))
                 {
-                    divsion = i.Height / 43;
-                    fnSize = (float)divsion - 6f;
+                    //calculate sizing of text
+                    double divsion = 25;
+                    float fnSize = 22f;
+                    // Above 1080 px the text scales with height. For example, 2160/43 = 50 (integer
+                    // division), so fnSize = 44, and 35 is then added, giving 79 px.
+                    if (i.Height > 1080)
+                    {
+                        divsion = i.Height / 43;
+                        fnSize = (float)divsion - 6f;
+                    }
+
+                    //Watermarking
+                    Font font = new Font("Arial", fontSize, FontStyle.Regular);
+                    Color c = Color.White;
+                    StringFormat sf = new StringFormat();
+                    sf.Alignment = StringAlignment.Center;
+                    sf.LineAlignment = StringAlignment.Center;
+                    graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
+
+                    //middle
+                    x = i.Width / 2;
+                    y = i.Height / 2 - 20;
+                    StringFormat stringFormat = new StringFormat();
+                    stringFormat.Alignment = StringAlignment.Center;
+                    stringFormat.LineAlignment = StringAlignment.Center;
+
+                    //top form point
+                    fnSize += 35;
+                    Font font2 = new Font("Arial", fnSize, GraphicsUnit.Pixel);
+                    graphics.DrawString("GALLENIA Time Lapse Plugin", font2, new SolidBrush(c), new Point(x, y), stringFormat);
+                    // Each line is placed one font height plus 10 px below the one before.
+                    y += (int)fnSize + 10;
+                    graphics.DrawString("For License Information Please Contact", font2, new SolidBrush(c), new Point(x, y), stringFormat);
+                    y += (int)fnSize + 10;
+                    graphics.DrawString("info@vendor.example", font2, new SolidBrush(c), new Point(x, y), stringFormat);
+
+                    MemoryStream ms = new MemoryStream();
+                    i.Save(savePath + "\\" + fileName);
                 }
-
-                //Watermarking
-                Font font = new Font("Arial", fontSize, FontStyle.Regular);
-                Color c = Color.White;
-                StringFormat sf = new StringFormat();
-                sf.Alignment = StringAlignment.Center;
-                sf.LineAlignment = StringAlignment.Center;
-                graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
-
-                //middle
-                x = i.Width / 2;
-                y = i.Height / 2 - 20;
-                StringFormat stringFormat = new StringFormat();
-                stringFormat.Alignment = StringAlignment.Center;
-                stringFormat.LineAlignment = StringAlignment.Center;
-
-                //top form point
-                fnSize += 35;
-                Font font2 = new Font("Arial", fnSize, GraphicsUnit.Pixel);
-                graphics.DrawString("GALLENIA Time Lapse Plugin", font2, new SolidBrush(c), new Point(x, y), stringFormat);
-                // Each line is placed one font height plus 10 px below the one before.
-                y += (int)fnSize + 10;
-                graphics.DrawString("For License Information Please Contact", font2, new SolidBrush(c), new Point(x, y), stringFormat);
-                y += (int)fnSize + 10;
-                graphics.DrawString("info@vendor.example", font2, new SolidBrush(c), new Point(x, y), stringFormat);
-
-                MemoryStream ms = new MemoryStream();
-                i.Save(savePath + "\\" + fileName);
             }
             catch (Exception err)
             {
                 EnvironmentManager.Instance.Log(true, "SyvaNex background thread Save Trial Image", "Error: " + err.Message);
+                throw;
             }
         }
 
