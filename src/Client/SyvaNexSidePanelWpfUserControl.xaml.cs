@@ -129,7 +129,7 @@ namespace SyvaNex.Client
 
         /// <summary>
         /// A null id keeps the previously selected item rather than clearing it. The camera box is
-        /// emptied only while no item has ever been set.
+        /// emptied while no item is set, also after an id that the configuration cannot resolve.
         /// </summary>
         private void SetSelectedItem(FQID selectedItemId)
         {
@@ -137,7 +137,7 @@ namespace SyvaNex.Client
             if (selectedItemId != null)
             {
                 _selectedItem = Configuration.Instance.GetItem(selectedItemId);
-                EnvironmentManager.Instance.Log(false, "SyvaNex", "SelectedItem = " + _selectedItem.Name);
+                EnvironmentManager.Instance.Log(false, "SyvaNex", "SelectedItem = " + _selectedItem?.Name);
             }
             if (_selectedItem != null)
             {
@@ -168,7 +168,7 @@ namespace SyvaNex.Client
 
             _timeInterval = (TimeInterval)result.First();
 
-            if (_timeInterval.StartTime.Date.ToString("dd/MM/yyyy") != "01/01/0001")
+            if (_timeInterval.StartTime.Date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) != "01/01/0001")
             {
                 lblFromData.Content = _timeInterval.StartTime.ToLocalTime().ToString(_dateTimeFormat.ShortDatePattern + " " + _dateTimeFormat.ShortTimePattern);
             }
@@ -177,7 +177,7 @@ namespace SyvaNex.Client
                 lblFromData.Content = "";
             }
 
-            if (_timeInterval.EndTime.Date.ToString("dd/MM/yyyy") != "01/01/0001")
+            if (_timeInterval.EndTime.Date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) != "01/01/0001")
             {
                 lblToData.Content = _timeInterval.EndTime.ToLocalTime().ToString(_dateTimeFormat.ShortDatePattern + " " + _dateTimeFormat.ShortTimePattern);
                 string Days = "";
@@ -519,11 +519,11 @@ namespace SyvaNex.Client
                 // stays aligned to the start.
                 startDT = startDT.Value.AddMinutes((int)seconds);
             }
-            // When the range is not a whole number of steps, one more row is tried. By this point
-            // startDT is already one step past the last loop row (105 minutes in the example
-            // above). The same weekend and hours filters apply.
+            // When the range is not a whole number of steps, one more row is tried at the end time
+            // (100 minutes in the example above). The same weekend and hours filters apply.
             if (remainUntilEnd != 0)
             {
+                startDT = endDT;
                 bool includeRow = true;
                 if (ckbExcludeWeekends.IsChecked == true)
                 {
@@ -596,14 +596,15 @@ namespace SyvaNex.Client
         }
 
         /// <summary>
-        /// When called off the UI thread, it re-invokes itself through Dispatcher.Invoke, which
-        /// blocks the caller until the UI thread has run it.
+        /// When called off the UI thread, it re-invokes itself through Dispatcher.BeginInvoke, so
+        /// the worker does not wait for the UI thread, which may be waiting in the background
+        /// plug-in's Close for the worker.
         /// </summary>
         internal void ShowStatus(string status, int percent)
         {
             if (!CheckAccess()) //Not on correct thread, must invoke call
             {
-                Dispatcher.Invoke(new Action(() => ShowStatus(status, percent)));
+                Dispatcher.BeginInvoke(new Action(() => ShowStatus(status, percent)));
             }
             else
             {
