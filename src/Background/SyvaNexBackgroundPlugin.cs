@@ -278,7 +278,7 @@ namespace SyvaNex.Background
 
                             VideoOS.Platform.Data.JPEGVideoSource jpegVideoSource = new VideoOS.Platform.Data.JPEGVideoSource(_currentTask.Item);
                             jpegVideoSource.Compression = 100;
-                            (jpegVideoSource as VideoOS.Platform.Data.VideoSource).Init();
+                            jpegVideoSource.Init();
 
                             string[] imgs = new string[_currentTask.DTExport.Rows.Count];
 
@@ -304,7 +304,7 @@ namespace SyvaNex.Background
                                 try
                                 {
                                     DateTime dtStart = Convert.ToDateTime(dr["ExportDT"].ToString());
-                                    VideoOS.Platform.Data.JPEGData jpegData = (jpegVideoSource as VideoOS.Platform.Data.VideoSource).GetNearest(dtStart) as JPEGData;
+                                    JPEGData jpegData = jpegVideoSource.GetNearest(dtStart) as JPEGData;
                                     string baseFileName = "img";
                                     // The D4 format gives four-digit, zero-padded numbers such as
                                     // img0007.jpg. More than 9999 rows give five-digit names,
@@ -379,7 +379,7 @@ namespace SyvaNex.Background
                                     SendSmartClientMessageCommand(_currentTask.TimeLapseMessageData.MessageId, _currentTask.TimeLapseMessageData); // Task Completed                                    
                                 }
                             }
-                            (jpegVideoSource as VideoOS.Platform.Data.VideoSource).Close();
+                            jpegVideoSource.Close();
 
                             if (!_stop)
                             {
@@ -471,7 +471,7 @@ namespace SyvaNex.Background
 
                             VideoOS.Platform.Data.JPEGVideoSource jpegVideoSource = new VideoOS.Platform.Data.JPEGVideoSource(_currentTask.Item);
                             jpegVideoSource.Compression = 100;
-                            (jpegVideoSource as VideoOS.Platform.Data.VideoSource).Init();
+                            jpegVideoSource.Init();
 
                             string[] imgs = new string[_currentTask.DTExport.Rows.Count];
 
@@ -502,7 +502,7 @@ namespace SyvaNex.Background
                                 try
                                 {
                                     DateTime dtStart = Convert.ToDateTime(dr["ExportDT"].ToString());
-                                    JPEGData jpegData = (jpegVideoSource as VideoOS.Platform.Data.VideoSource).GetNearest(dtStart) as VideoOS.Platform.Data.JPEGData;
+                                    JPEGData jpegData = jpegVideoSource.GetNearest(dtStart) as JPEGData;
 
                                     // In snapshot-only mode each file is named from the row's
                                     // FileName column and saved straight into FolderPath.
@@ -566,7 +566,7 @@ namespace SyvaNex.Background
                                     SendSmartClientMessageCommand(_currentTask.TimeLapseMessageData.MessageId, _currentTask.TimeLapseMessageData); // Task Completed
                                 }
                             }
-                            (jpegVideoSource as VideoOS.Platform.Data.VideoSource).Close();
+                            jpegVideoSource.Close();
 
                             if (!_stop)
                             {
