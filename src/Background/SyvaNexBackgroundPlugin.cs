@@ -258,8 +258,6 @@ namespace SyvaNex.Background
                         {
                             EnvironmentManager.Instance.Log(false, "SyvaNex", "SaveImagesWithTimeLapse - Collect Snapshots");
                             int progressValue = 0;
-                            int vWidth = 0;
-                            int vHeight = 0;
 
                             //create folder for snapshots
                             string newFolder = Guid.NewGuid().ToString();
@@ -279,8 +277,6 @@ namespace SyvaNex.Background
                             VideoOS.Platform.Data.JPEGVideoSource jpegVideoSource = new VideoOS.Platform.Data.JPEGVideoSource(_currentTask.Item);
                             jpegVideoSource.Compression = 100;
                             jpegVideoSource.Init();
-
-                            string[] imgs = new string[_currentTask.DTExport.Rows.Count];
 
                             foreach (DataRow dr in _currentTask.DTExport.Rows)
                             {
@@ -324,12 +320,6 @@ namespace SyvaNex.Background
                                         _x += 10;
                                         _y +=5;
                                     }
-                                    vWidth = jpegData.Width;
-                                    vHeight = jpegData.Height;
-
-                                    // imgs is filled only up to progressValue, so entries after
-                                    // that index stay null.
-                                    imgs[progressValue] = savePath + @"\" + jpgFileName;
 
                                     jpegData = null;
 
@@ -394,17 +384,6 @@ namespace SyvaNex.Background
                                 EnvironmentManager.Instance.Log(false, "SyvaNex", "SaveImagesWithTimeLapse - Snapshots Collected");
                                 EnvironmentManager.Instance.Log(false, "SyvaNex", "SaveImagesWithTimeLapse - Start Time Lapse Section");
 
-                                //create new object of exportresult class and pass the values
-                                ExportResult exportResult = new ExportResult();
-                                exportResult.CameraName = _currentTask.Item.Name;
-                                exportResult.ImagesPath = savePath;
-                                exportResult.VideoOutputPath = _currentTask.FolderPath;
-                                exportResult.TimelapseFileName = _currentTask.TimelapseFileName;
-                                exportResult.TimeLapseInterval = _currentTask.TimeLapseInterval;
-                                exportResult.KeepSnapshots = _currentTask.KeepSnapshots;
-                                exportResult.LicensedTo = _currentTask.LicensedTo;
-                                exportResult.IsLicensed = _currentTask.IsLicensed;
-
                                 // The video is built on this thread, which waits for ffmpeg. An
                                 // error in it or in keeping the snapshots fails the export and
                                 // deletes the temp folder.
@@ -466,8 +445,6 @@ namespace SyvaNex.Background
                             EnvironmentManager.Instance.Log(false, "SyvaNex", "SaveImagesOnly - Started");
                          
                             int progressValue = 0;
-                            int vWidth = 0;
-                            int vHeight = 0;
 
                             VideoOS.Platform.Data.JPEGVideoSource jpegVideoSource = new VideoOS.Platform.Data.JPEGVideoSource(_currentTask.Item);
                             jpegVideoSource.Compression = 100;
@@ -517,8 +494,6 @@ namespace SyvaNex.Background
                                         _x += 10;
                                         _y +=5;
                                     }
-                                    vWidth = jpegData.Width;
-                                    vHeight = jpegData.Height;
 
                                     imgs[progressValue] = _currentTask.FolderPath + @"\" + jpgFileName;
 
@@ -613,7 +588,6 @@ namespace SyvaNex.Background
                 using (System.IO.MemoryStream stream = new System.IO.MemoryStream(byteBuffer, 0, byteBuffer.Length))
                 using (Image i = Image.FromStream(stream))
                 {
-                    MemoryStream ms = new MemoryStream();
                     i.Save(savePath + "\\" + fileName);
                 }
             }
