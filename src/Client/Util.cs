@@ -176,7 +176,7 @@ namespace SyvaNex.Client
                 process.Start();
                 // The error pipe is read alongside standard output, so ffmpeg never blocks on a full pipe.
                 System.Threading.Tasks.Task<string> errorTask = process.StandardError.ReadToEndAsync();
-                string output = process.StandardOutput.ReadToEnd();
+                process.StandardOutput.ReadToEnd();
                 string error = errorTask.Result;
 
                 process.WaitForExit();
@@ -225,7 +225,7 @@ namespace SyvaNex.Client
                 process.Start();
                 // The error pipe is read alongside standard output, so ffmpeg never blocks on a full pipe.
                 System.Threading.Tasks.Task<string> errorTask = process.StandardError.ReadToEndAsync();
-                string output = process.StandardOutput.ReadToEnd();
+                process.StandardOutput.ReadToEnd();
                 string error = errorTask.Result;
 
                 process.WaitForExit();
