@@ -122,7 +122,7 @@ namespace SyvaNex.Background
                         // Open clicks are matched by MessageId reference against finished
                         // time-lapse exports. Only the time-lapse branch adds to
                         // _completedExports, so snapshot-only exports have nothing to open.
-                        if (compEx.ExportTask == message.Data)
+                        if (compEx.MessageId == message.Data)
                         {
                             var fileToOpen = new System.Diagnostics.ProcessStartInfo()
                             {
@@ -406,7 +406,7 @@ namespace SyvaNex.Background
 
                                     //add this completed export for button opener
                                     CompletedExport comExport = new CompletedExport();
-                                    comExport.ExportTask = _currentTask.TimeLapseMessageData.MessageId;
+                                    comExport.MessageId = _currentTask.TimeLapseMessageData.MessageId;
                                     comExport.VideoFile = _currentTask.FolderPath + @"\" + _currentTask.TimelapseFileName;
                                     _completedExports.Add(comExport);
 

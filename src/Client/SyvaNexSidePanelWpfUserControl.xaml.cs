@@ -652,7 +652,7 @@ namespace SyvaNex.Background
 
     class CompletedExport
     {
-        internal object ExportTask { get; set; }
+        internal object MessageId { get; set; }
         internal string VideoFile { get; set; }
     }
 
