@@ -421,18 +421,18 @@ namespace SyvaNex.Client
 
             //Time Format HH:mm:00
 
-            int seconds = 60 / Convert.ToInt32(cbImagesPerHour.Text);
+            int stepMinutes = 60 / Convert.ToInt32(cbImagesPerHour.Text);
 
             //Get the number of minutes between dates
             int minutesBetween = (int)((DateTime)endDT - (DateTime)startDT).TotalMinutes;
 
             //How many's does this divide in to and what is the remainder...
-            int divideNumber = minutesBetween / seconds;
-            // "seconds" actually holds the step in minutes, 60 divided by images per hour. Every
-            // choice in the list divides 60 exactly; for example, 4 per hour gives a 15-minute
-            // step. Worked example: 100 minutes at a 15-minute step gives divideNumber 6, nearEnd
-            // 90 and remainUntilEnd 10. The loop then writes 7 rows, at 0, 15, ... 90 minutes.
-            int nearEnd = (int)divideNumber * seconds;
+            int divideNumber = minutesBetween / stepMinutes;
+            // The step is 60 divided by images per hour. Every choice in the list divides 60
+            // exactly; for example, 4 per hour gives a 15-minute step. Worked example: 100
+            // minutes at a 15-minute step gives divideNumber 6, nearEnd 90 and remainUntilEnd
+            // 10. The loop then writes 7 rows, at 0, 15, ... 90 minutes.
+            int nearEnd = divideNumber * stepMinutes;
             int remainUntilEnd = minutesBetween - nearEnd;
 
             TimeSpan TimeInclFrom = new TimeSpan(0, 0, 0);
@@ -476,7 +476,7 @@ namespace SyvaNex.Client
             }
 
 
-            //Rows are added in seconds
+            //Rows are added one step apart
             for (int i = 0; i < divideNumber + 1; i++)
             {
                 //Do we exclude the weekends or certain hours from the export?
@@ -517,7 +517,7 @@ namespace SyvaNex.Client
                     dtExport.Rows.Add(row);
                 // The time advances one step even for rows that were filtered out, so the grid
                 // stays aligned to the start.
-                startDT = startDT.Value.AddMinutes((int)seconds);
+                startDT = startDT.Value.AddMinutes(stepMinutes);
             }
             // When the range is not a whole number of steps, one more row is tried at the end time
             // (100 minutes in the example above). The same weekend and hours filters apply.
