@@ -416,15 +416,15 @@ namespace SyvaNex.Client
             dtExport.Columns.Add(dtExportDT);
             dtExport.Columns.Add(dtFileName);
 
-            DateTime? startDT = Convert.ToDateTime(lblFromData.Content.ToString());
-            DateTime? endDT = Convert.ToDateTime(lblToData.Content.ToString());
+            DateTime startDT = Convert.ToDateTime(lblFromData.Content.ToString());
+            DateTime endDT = Convert.ToDateTime(lblToData.Content.ToString());
 
             //Time Format HH:mm:00
 
             int stepMinutes = 60 / Convert.ToInt32(cbImagesPerHour.Text);
 
             //Get the number of minutes between dates
-            int minutesBetween = (int)((DateTime)endDT - (DateTime)startDT).TotalMinutes;
+            int minutesBetween = (int)(endDT - startDT).TotalMinutes;
 
             //How many's does this divide in to and what is the remainder...
             int divideNumber = minutesBetween / stepMinutes;
@@ -484,22 +484,22 @@ namespace SyvaNex.Client
                 DataRow row = dtExport.NewRow();
                 // Seconds are written as a literal 00, while the date part follows the current
                 // culture.
-                row["ExportDT"] = startDT.Value.ToString(_dateTimeFormat.ShortDatePattern + " HH:mm:00");
+                row["ExportDT"] = startDT.ToString(_dateTimeFormat.ShortDatePattern + " HH:mm:00");
 
-                row["FileName"] = getExportFileName(_selectedItem.Name, startDT.Value.ToString("yyyyMMddHHmm"));
+                row["FileName"] = getExportFileName(_selectedItem.Name, startDT.ToString("yyyyMMddHHmm"));
 
                 if (ckbExcludeWeekends.IsChecked == true)
                 {
                     // DayOfWeek.ToString yields the enum member names, which do not vary with
                     // culture.
-                    if (startDT.Value.DayOfWeek.ToString() == "Saturday" || startDT.Value.DayOfWeek.ToString() == "Sunday")
+                    if (startDT.DayOfWeek.ToString() == "Saturday" || startDT.DayOfWeek.ToString() == "Sunday")
                         includeRow = false;
                 }
 
                 if (ckbIncludeHours.IsChecked == true)
                 {
-                    int RowHours = Convert.ToInt16(startDT.Value.Hour);
-                    int RowMins = Convert.ToInt16(startDT.Value.Minute);
+                    int RowHours = Convert.ToInt16(startDT.Hour);
+                    int RowMins = Convert.ToInt16(startDT.Minute);
                     TimeSpan TimeRow = new TimeSpan(RowHours, RowMins, 0);
                     if (includeSpansMidnight)
                     {
@@ -517,7 +517,7 @@ namespace SyvaNex.Client
                     dtExport.Rows.Add(row);
                 // The time advances one step even for rows that were filtered out, so the grid
                 // stays aligned to the start.
-                startDT = startDT.Value.AddMinutes(stepMinutes);
+                startDT = startDT.AddMinutes(stepMinutes);
             }
             // When the range is not a whole number of steps, one more row is tried at the end time
             // (100 minutes in the example above). The same weekend and hours filters apply.
@@ -527,14 +527,14 @@ namespace SyvaNex.Client
                 bool includeRow = true;
                 if (ckbExcludeWeekends.IsChecked == true)
                 {
-                    if (startDT.Value.DayOfWeek.ToString() == "Saturday" || startDT.Value.DayOfWeek.ToString() == "Sunday")
+                    if (startDT.DayOfWeek.ToString() == "Saturday" || startDT.DayOfWeek.ToString() == "Sunday")
                         includeRow = false;
                 }
 
                 if (ckbIncludeHours.IsChecked == true)
                 {
-                    int RowHours = Convert.ToInt16(startDT.Value.Hour);
-                    int RowMins = Convert.ToInt16(startDT.Value.Minute);
+                    int RowHours = Convert.ToInt16(startDT.Hour);
+                    int RowMins = Convert.ToInt16(startDT.Minute);
                     TimeSpan TimeRow = new TimeSpan(RowHours, RowMins, 0);
                     if (includeSpansMidnight)
                     {
@@ -553,8 +553,8 @@ namespace SyvaNex.Client
                 if (includeRow)
                 {
                     DataRow row = dtExport.NewRow();
-                    row["ExportDT"] = startDT.Value.ToString(_dateTimeFormat.ShortDatePattern + " HH:mm:00");
-                    row["FileName"] = getExportFileName(_selectedItem.Name, startDT.Value.ToString("yyyyMMddHHmm"));
+                    row["ExportDT"] = startDT.ToString(_dateTimeFormat.ShortDatePattern + " HH:mm:00");
+                    row["FileName"] = getExportFileName(_selectedItem.Name, startDT.ToString("yyyyMMddHHmm"));
                     dtExport.Rows.Add(row);
                 }
             }
