@@ -454,23 +454,15 @@ namespace SyvaNex.Client
                 // only rows at exactly that minute.
                 if (from < to)
                 {
-                    int FromHours = Convert.ToInt16(from.Hour);
-                    int FromMins = Convert.ToInt16(from.Minute);
-                    TimeInclFrom = new TimeSpan(FromHours, FromMins, 0);
+                    TimeInclFrom = new TimeSpan(from.Hour, from.Minute, 0);
 
-                    int ToHours = Convert.ToInt16(to.Hour);
-                    int ToMins = Convert.ToInt16(to.Minute);
-                    TimeInclTo = new TimeSpan(ToHours, ToMins, 0);
+                    TimeInclTo = new TimeSpan(to.Hour, to.Minute, 0);
                 }
                 else
                 {
-                    int FromHours = Convert.ToInt16(to.Hour);
-                    int FromMins = Convert.ToInt16(to.Minute);
-                    TimeInclFrom = new TimeSpan(FromHours, FromMins, 0);
+                    TimeInclFrom = new TimeSpan(to.Hour, to.Minute, 0);
 
-                    int ToHours = Convert.ToInt16(from.Hour);
-                    int ToMins = Convert.ToInt16(from.Minute);
-                    TimeInclTo = new TimeSpan(ToHours, ToMins, 0);
+                    TimeInclTo = new TimeSpan(from.Hour, from.Minute, 0);
                     includeSpansMidnight = true;
                 }
             }
@@ -498,9 +490,7 @@ namespace SyvaNex.Client
 
                 if (ckbIncludeHours.IsChecked == true)
                 {
-                    int RowHours = Convert.ToInt16(startDT.Hour);
-                    int RowMins = Convert.ToInt16(startDT.Minute);
-                    TimeSpan TimeRow = new TimeSpan(RowHours, RowMins, 0);
+                    TimeSpan TimeRow = new TimeSpan(startDT.Hour, startDT.Minute, 0);
                     if (includeSpansMidnight)
                     {
                         if (TimeRow >= TimeInclFrom && TimeRow <= TimeInclTo)
@@ -533,9 +523,7 @@ namespace SyvaNex.Client
 
                 if (ckbIncludeHours.IsChecked == true)
                 {
-                    int RowHours = Convert.ToInt16(startDT.Hour);
-                    int RowMins = Convert.ToInt16(startDT.Minute);
-                    TimeSpan TimeRow = new TimeSpan(RowHours, RowMins, 0);
+                    TimeSpan TimeRow = new TimeSpan(startDT.Hour, startDT.Minute, 0);
                     if (includeSpansMidnight)
                     {
                         if (TimeRow >= TimeInclFrom && TimeRow <= TimeInclTo)
