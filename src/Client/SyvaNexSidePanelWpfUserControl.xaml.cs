@@ -342,15 +342,15 @@ namespace SyvaNex.Client
 
             // Each export gets a fresh GUID and a non-closable task-panel message with a Cancel
             // button, starting at 0 progress. This message travels to the worker inside the task.
-            VideoOS.Platform.Messaging.SmartClientMessageData _smartClientMessageData = new VideoOS.Platform.Messaging.SmartClientMessageData();
-            _smartClientMessageData.MessageId = Guid.NewGuid().ToString();
-            _smartClientMessageData.IsClosable = false;
-            _smartClientMessageData.Message = "Exporting....";
-            _smartClientMessageData.MessageType = VideoOS.Platform.Messaging.SmartClientMessageDataType.TaskPanel;
-            _smartClientMessageData.TaskState = VideoOS.Platform.Messaging.SmartClientMessageDataTaskState.Active;
-            _smartClientMessageData.ButtonText = "Cancel";
-            _smartClientMessageData.TaskProgress = 0;
-            EnvironmentManager.Instance.Log(false, "SyvaNex", "_smartClientMessageData.MessageId  = " + _smartClientMessageData.MessageId);
+            SmartClientMessageData smartClientMessageData = new SmartClientMessageData();
+            smartClientMessageData.MessageId = Guid.NewGuid().ToString();
+            smartClientMessageData.IsClosable = false;
+            smartClientMessageData.Message = "Exporting....";
+            smartClientMessageData.MessageType = SmartClientMessageDataType.TaskPanel;
+            smartClientMessageData.TaskState = SmartClientMessageDataTaskState.Active;
+            smartClientMessageData.ButtonText = "Cancel";
+            smartClientMessageData.TaskProgress = 0;
+            EnvironmentManager.Instance.Log(false, "SyvaNex", "_smartClientMessageData.MessageId  = " + smartClientMessageData.MessageId);
 
             string timelapseFileName;
             string timeLapseInterval;
@@ -397,7 +397,7 @@ namespace SyvaNex.Client
                     TimeLapseInterval = timeLapseInterval,
                     KeepSnapshots = keepSnaps,
                     IsTrial = _isTrial,
-                    TimeLapseMessageData = _smartClientMessageData
+                    TimeLapseMessageData = smartClientMessageData
 
                 };
                 SyvaNexBackgroundPlugin.AddTask(exportTask);
